@@ -68,7 +68,7 @@ public class Analytics {
 		return "/" + ScreenToName(screen) + "/enter";
 	}
 
-	public static void OpenScreen(GUIController.ScreenType screen, string modelId) {
+	public static void OpenScreen(GUIController.ScreenType screen, string modelId = null) {
 		// Reopening the same screen neither ends nor restarts its timed event.
 		if (lastScreen == screen && hasLastScreen) {
 			return;

@@ -1,6 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
-using ProjectDataParser;
+using static ProjectDataParser;
 
 public class GameData
 {
@@ -68,7 +68,7 @@ public class GameData
 		/// <summary>
 		/// Returns -1 when no placeholder has that uid; callers must check before indexing.
 		/// </summary>
-		public int GetPlaceholderIndex( string placeholderId, bool showError )
+		public int GetPlaceholderIndex( string placeholderId, bool showError = false )
 		{
 			for (int i = 0; i < placeholders.Count; i++) {
 				if (placeholders[i].uid != placeholderId) continue;
