@@ -230,7 +230,7 @@ public class DataParser
         for (int i = 0; i < models.Count; i++) {
             SimpleJSON.JSONNode modelNo = models[i];
             ModelData.Model model = new ModelData.Model();
-            model.id = modelNo["uid"].AsInt;
+            model.id = modelNo["id"].AsInt;
             model.parentId = modelNo["parent"].AsInt;
             model.modelId = modelNo["uid"].Value;
             model.placeholderId = modelNo["parentPlaceholderUid"].Value;

@@ -54,6 +54,24 @@ public class Harness : IDisposable
 
 	public string Show() { return App.Show(); }
 
+	static readonly System.Net.Http.HttpClient http = new System.Net.Http.HttpClient();
+
+	// A reply of the backend replacement, as the app would get it.
+	public static string Get(string pathAndQuery)
+	{
+		return http.GetStringAsync(Server.BaseUrl + pathAndQuery.TrimStart('/')).Result;
+	}
+
+	public static string Post(string path, System.Collections.Generic.Dictionary<string, string> fields, byte[] thumb)
+	{
+		WWWForm form = new WWWForm();
+		foreach (var f in fields) form.AddField(f.Key, f.Value);
+		if (thumb != null) form.AddBinaryData("thumb", thumb);
+		var content = new System.Net.Http.ByteArrayContent(form.data);
+		content.Headers.TryAddWithoutValidation("Content-Type", form.headers["Content-Type"]);
+		return http.PostAsync(Server.BaseUrl + path.TrimStart('/'), content).Result.Content.ReadAsStringAsync().Result;
+	}
+
 	public void Dispose()
 	{
 		try { Directory.Delete(DataDir, true); } catch (IOException) { }
