@@ -169,7 +169,7 @@ namespace Player
 			List<KeyValuePair<int, string>> lines = new List<KeyValuePair<int, string>>();
 			foreach (GameObject go in EngineHost.LiveObjects())
 			{
-				if (!go.activeInHierarchy) continue;
+				if (!go.activeInHierarchy || !Visible(go)) continue;
 				string what = Describe(go);
 				if (what == null) continue;
 				UIPanel panel = null;
@@ -182,6 +182,24 @@ namespace Player
 			sb.AppendLine("screen " + Screen.width + "x" + Screen.height + " " + Screen.orientation + ", editor screen " + scene.gui.GetCurrentScreen());
 			foreach (KeyValuePair<int, string> l in sorted) sb.AppendLine(l.Value);
 			return sb.ToString();
+		}
+
+		// On the screen (for widgets under the UI root) and not faded out.
+		bool Visible(GameObject go)
+		{
+			float alpha = 1;
+			for (Transform t = go.transform; t != null; t = t.parent)
+			{
+				UIWidget w = t.GetComponent<UIWidget>();
+				UIPanel p = t.GetComponent<UIPanel>();
+				alpha *= (w != null ? w.alpha : 1) * (p != null ? p.alpha : 1);
+			}
+			if (alpha < 0.01f) return false;
+			Transform root = scene.uiRoot.transform;
+			if (go.transform.root != root) return true;
+			Vector3 pos = root.InverseTransformPoint(go.transform.position);
+			float h = scene.uiRoot.GetComponent<UIRoot>().manualHeight / 2f, w2 = h * Screen.width / Screen.height;
+			return Mathf.Abs(pos.x) <= w2 + 0.5f && Mathf.Abs(pos.y) <= h + 0.5f;
 		}
 
 		static string Describe(GameObject go)

@@ -96,6 +96,7 @@ namespace Player
 		{
 			GameObject go = new GameObject(name);
 			if (parent != null) go.transform.parent = parent.transform;
+			go.transform.localPosition = Vector3.zero;
 			go.SetActive(active);
 			return go;
 		}
@@ -197,16 +198,21 @@ namespace Player
 
 		void BuildSidebar()
 		{
-			GameObject go = Obj(uiRoot, "Sidebar", new Vector3(57, 0, 0));
+			// Anchored at the right edge: open at x = 57, closed one sprite width further right, off
+			// the screen.
+			GameObject anchor = Obj(uiRoot, "SidebarAnchor", new Vector3(367, 0, 0));
+			GameObject go = Obj(anchor, "Sidebar", new Vector3(57, 0, 0));
 			sidebar = go.AddComponent<Sidebar>();
 			go.AddComponent<UISprite>().width = 600;
 			sidebar.guiController = gui;
 			sidebar.navigationController = nav;
 			sidebar.sidebarDialog = MakeDialog(go, 50, sidebar, "OnPressBack", true);
-			sidebar.background = Obj(go, "Background");
-			sidebar.background.AddComponent<UISprite>().spriteName = "SidebarBackground";
-			sidebar.background.AddComponent<BoxCollider>();
-			Button(sidebar.background, "ButtonHide", null, null).AddComponent<ButtonShowSidebar>().sidebar = sidebar;
+			sidebar.background = Tappable(go, "Background");
+			sidebar.background.transform.localPosition = new Vector3(-424, 0, 0);
+			ButtonShowSidebar hide = sidebar.background.AddComponent<ButtonShowSidebar>();
+			hide.sidebar = sidebar;
+			hide.show = false;
+			go = Obj(go, "Menu", new Vector3(300, 0, 0));
 			sidebar.lavelVersion = Label(go, "LabelVersion", string.Empty);
 			Button(go, "ButtonBrowse", sidebar, "OpenBrowseScreen");
 			Button(go, "ButtonWelcome", sidebar, "OpenWelcomeScreen");

@@ -259,11 +259,13 @@ public class ServerController : MonoBehaviour
 			    }
 			    else
 			    {
+				    loadingScreen.Close();
 				    StartCoroutine(RetryLogin());
 			    }
 			}
 			else
 			{
+				loadingScreen.Close();
 				StartCoroutine(RetryLogin());
 			}
         }
@@ -359,7 +361,6 @@ public class ServerController : MonoBehaviour
 
     private IEnumerator RetryLogin()
     {
-        loadingScreen.Close();
         messageDialog.Show(MessageDialog.Type.Error, "Login error", "Please make sure you're internet connection works and press Ok to try again.");
         while (messageDialog.IsDisplayed())
             yield return null;
