@@ -65,6 +65,7 @@ namespace Player
 			BuildShare();
 			BuildPhoto();
 			BuildTutorial();
+			BuildMoreGames();
 
 			mainController.games = games;
 			mainController.messageDialog = message;
@@ -194,101 +195,5 @@ namespace Player
 			return d;
 		}
 
-		// ---- sidebar ----
-
-		void BuildSidebar()
-		{
-			// Anchored at the right edge: open at x = 57, closed one sprite width further right, off
-			// the screen.
-			GameObject anchor = Obj(uiRoot, "SidebarAnchor", new Vector3(367, 0, 0));
-			GameObject go = Obj(anchor, "Sidebar", new Vector3(57, 0, 0));
-			sidebar = go.AddComponent<Sidebar>();
-			go.AddComponent<UISprite>().width = 600;
-			sidebar.guiController = gui;
-			sidebar.navigationController = nav;
-			sidebar.sidebarDialog = MakeDialog(go, 50, sidebar, "OnPressBack", true);
-			sidebar.background = Tappable(go, "Background");
-			sidebar.background.transform.localPosition = new Vector3(-424, 0, 0);
-			ButtonShowSidebar hide = sidebar.background.AddComponent<ButtonShowSidebar>();
-			hide.sidebar = sidebar;
-			hide.show = false;
-			go = Obj(go, "Menu", new Vector3(300, 0, 0));
-			sidebar.lavelVersion = Label(go, "LabelVersion", string.Empty);
-			Button(go, "ButtonBrowse", sidebar, "OpenBrowseScreen");
-			Button(go, "ButtonWelcome", sidebar, "OpenWelcomeScreen");
-			Tappable(go, "ButtonContacts").AddComponent<ButtonOpenContactsURL>();
-			PushNotificationCounter counter = BuildCounter(go, "PushCounter");
-
-			GameObject panelGo = Obj(go, "LoginPanel");
-			LoginPanel panel = panelGo.AddComponent<LoginPanel>();
-			panel.signedInRoot = Obj(panelGo, "SignedIn");
-			panel.profilePicture = Tex(panel.signedInRoot, "Picture");
-			panel.profilePicture.mainTexture = Blank("DefaultPicture");
-			panel.profileName = Label(panel.signedInRoot, "Name", string.Empty);
-			Button(panel.signedInRoot, "ButtonLogout", panel, "DoLogout");
-			panel.buttonLoginGoogle = Tappable(panelGo, "ButtonLoginGoogle");
-			panel.buttonLoginGoogle.AddComponent<ButtonLogin>().loginPanel = panel;
-			login.loginPanels = new LoginPanel[] { panel };
-
-			GameObject shared = Obj(uiRoot, "Shared");
-			gui.pageShared = shared;
-			Tappable(shared, "ButtonShowSidebar").AddComponent<ButtonShowSidebar>().sidebar = sidebar;
-			PushNotificationCounter screenCounter = BuildCounter(shared, "PushCounter");
-			sidebar.pushNotificationCounters = new PushNotificationCounter[] { counter, screenCounter };
-			gui.pageSharedLogo = Obj(uiRoot, "SharedLogo");
-			Sprite(gui.pageSharedLogo, "Logo", "Logo");
-		}
-
-		static PushNotificationCounter BuildCounter(GameObject parent, string name)
-		{
-			GameObject go = Obj(parent, name, false);
-			PushNotificationCounter c = go.AddComponent<PushNotificationCounter>();
-			c.label = Label(go, "Count", "0");
-			return c;
-		}
-
-		// ---- welcome page ----
-
-		void BuildWelcome()
-		{
-			gui.pageWelcome = Obj(uiRoot, "Welcome", false);
-			GameObject buttons = Obj(gui.pageWelcome, "GameButtons", new Vector3(0, -600, 0));
-			GameObject button = Obj(buttons, "GameButton");
-			button.AddComponent<UISprite>().spriteName = GUIController.GetGameButtonSprite(false);
-			SelectGame select = button.AddComponent<SelectGame>();
-			select.guiController = gui;
-			Clickable(button, select, "ButtonClick");
-			Tex(button, "Icon");
-			gui.gameButtonTemplate = select;
-
-			gui.pageWelcomeGames = Obj(uiRoot, "WelcomeGames", false);
-			GameObject strip = Obj(gui.pageWelcomeGames, "Strip");
-			UIPanel panel = strip.AddComponent<UIPanel>();
-			panel.depth = 1;
-			panel.baseClipRegion = new Vector4(0, 0, 2048, 1000);
-			strip.AddComponent<UIScrollView>();
-			GameScrollTracker tracker = strip.AddComponent<GameScrollTracker>();
-			tracker.guiController = gui;
-			tracker.games = games;
-			gui.gameScrollTracker = tracker;
-
-			GameObject logo = Obj(strip, "GameLogo");
-			GameLogo gameLogo = logo.AddComponent<GameLogo>();
-			gameLogo.guiController = gui;
-			logo.AddComponent<UISprite>().spriteName = "GameLogo";
-			Clickable(logo, gameLogo, "ButtonClick");
-			Tex(logo, "Texture");
-			gameLogo.selectionHighlight = Tex(logo, "Highlight");
-			for (int i = 1; i <= 3; i++)
-			{
-				GameObject b = Obj(logo, "Button" + i, new Vector3(-200 + 200 * (i - 1), -300, 0));
-				b.AddComponent<UISprite>().spriteName = GUIController.GetButtonSprite("Model", false);
-				ButtonSelectModel bs = b.AddComponent<ButtonSelectModel>();
-				bs.guiController = gui;
-				Clickable(b, bs, "ButtonClick");
-				Tex(b, "Thumb");
-			}
-			gui.gameLogoTemplate = gameLogo;
-		}
 	}
 }
