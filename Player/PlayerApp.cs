@@ -33,6 +33,17 @@ namespace Player
 			return app;
 		}
 
+		// The PayPal sample, a scene of its own: only an object with the Sample component.
+		public static PlayerApp StartSample()
+		{
+			EngineHost.Reset();
+			EngineHost.BeginLoad();
+			new GameObject("Sample").AddComponent<Sample>();
+			EngineHost.EndLoad();
+			EngineHost.Frame();
+			return new PlayerApp();
+		}
+
 		// Ends the app: OnApplicationQuit reaches the scene once.
 		public void Quit()
 		{
@@ -139,9 +150,18 @@ namespace Player
 			return "no menu item " + item + " on " + path;
 		}
 
+		// A name shared by siblings (clones) gets its index among them, as in "Button(Clone)#2".
 		public static string PathOf(Transform t)
 		{
-			return t.parent == null ? t.name : PathOf(t.parent) + "/" + t.name;
+			string name = t.name;
+			if (t.parent != null)
+			{
+				int same = 0, index = 0;
+				foreach (Transform s in t.parent)
+					if (s.name == t.name) { if (s == t) index = same; same++; }
+				if (same > 1) name += "#" + index;
+			}
+			return t.parent == null ? name : PathOf(t.parent) + "/" + name;
 		}
 
 		// An object by its full path, by the end of its path, or by a unique name; active ones first.
@@ -166,6 +186,7 @@ namespace Player
 		// Each active widget with its path and what it shows, the topmost panel (dialog) first.
 		public string Show()
 		{
+			if (scene == null) return "screen " + Screen.width + "x" + Screen.height + " " + Screen.orientation + ", sample scene (OnGUI only)\n";
 			List<KeyValuePair<int, string>> lines = new List<KeyValuePair<int, string>>();
 			foreach (GameObject go in EngineHost.LiveObjects())
 			{
@@ -181,7 +202,27 @@ namespace Player
 			StringBuilder sb = new StringBuilder();
 			sb.AppendLine("screen " + Screen.width + "x" + Screen.height + " " + Screen.orientation + ", editor screen " + scene.gui.GetCurrentScreen());
 			foreach (KeyValuePair<int, string> l in sorted) sb.AppendLine(l.Value);
+			Show3D(sb);
 			return sb.ToString();
+		}
+
+		// The 3D view of the main camera: where it is, and each model part it sees with its pose and
+		// material.
+		static void Show3D(StringBuilder sb)
+		{
+			Camera cam = Camera.main;
+			if (cam == null) return;
+			sb.AppendLine("camera " + PathOf(cam.transform) + " at " + cam.transform.position + " looking " + cam.transform.forward);
+			foreach (GameObject go in EngineHost.LiveObjects())
+			{
+				Renderer r = go.GetComponent<Renderer>();
+				if (r == null || !r.enabled || !go.activeInHierarchy || (cam.cullingMask & (1 << go.layer)) == 0) continue;
+				Material m = r.sharedMaterial;
+				Transform t = go.name == "Mesh" ? go.transform.parent : go.transform;
+				Vector3 sp = cam.WorldToScreenPoint(t.position);
+				sb.AppendLine(PathOf(t) + ": screen (" + Mathf.RoundToInt(sp.x) + ", " + Mathf.RoundToInt(sp.y) + ") at " + t.position + " rotation " + t.eulerAngles + " scale " + t.lossyScale
+					+ (m != null ? ", " + m.shader.name + " " + m.color + (m.mainTexture != null ? " texture " + m.mainTexture.name : string.Empty) : string.Empty));
+			}
 		}
 
 		// On the screen (for widgets under the UI root) and not faded out.

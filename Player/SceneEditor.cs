@@ -24,6 +24,7 @@ namespace Player
 			modelEditor.screenshotCamera.targetTexture = new RenderTexture(256, 256, 16);
 			modelEditor.empty = Blank("empty");
 			modelEditor.games = games;
+			Obj(null, "SoundController").AddComponent<SoundController>();
 			modelEditor.normalShader = Shader.Find("Custom/Normal");
 			modelEditor.selectedShader = Shader.Find("Custom/Selected");
 			gui.extraShaders = new Shader[] { Shader.Find("Transparent/VertexLit with Z"), Shader.Find("Diffuse") };
@@ -34,7 +35,7 @@ namespace Player
 			vp.texture = Blank("placeholder");
 			vp.textureSelected = Blank("placeholder-selected");
 			marker.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Unlit/Transparent"));
-			marker.AddComponent<SphereCollider>().radius = 0.5f;
+			marker.AddComponent<SphereCollider>().radius = 0.2f;
 			modelEditor.placeholderPrefab = marker;
 
 			cameraController.mainCamera = cam.transform;

@@ -206,7 +206,7 @@ namespace UnityEngine
 	}
 
 	// Builds a prefab (an asset, out of the scene) from its JSON: name, components by type name with
-	// field values, an optional box mesh with its renderer and mesh collider, and children.
+	// field values, an optional box mesh with its renderer, an optional box mesh collider, children.
 	static class PrefabReader
 	{
 		internal static GameObject Build(JsonElement p)
@@ -231,11 +231,11 @@ namespace UnityEngine
 			if (p.TryGetProperty("box", out e))
 			{
 				Vector3 c = (Vector3)Value(e.GetProperty("center"), typeof(Vector3), null), s = (Vector3)Value(e.GetProperty("size"), typeof(Vector3), null);
-				Mesh mesh = Mesh.Box(go.name, c, s);
-				go.AddComponent<MeshFilter>().sharedMesh = mesh;
+				go.AddComponent<MeshFilter>().sharedMesh = Mesh.Box(go.name, c, s);
 				go.AddComponent<MeshRenderer>().sharedMaterial = new Material(Shader.Find("Diffuse"));
-				go.AddComponent<MeshCollider>().sharedMesh = mesh;
 			}
+			if (p.TryGetProperty("collider", out e))
+				go.AddComponent<MeshCollider>().sharedMesh = Mesh.Box(go.name, (Vector3)Value(e.GetProperty("center"), typeof(Vector3), null), (Vector3)Value(e.GetProperty("size"), typeof(Vector3), null));
 			if (p.TryGetProperty("components", out e))
 				foreach (JsonElement c in e.EnumerateArray())
 				{
