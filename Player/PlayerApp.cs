@@ -251,7 +251,7 @@ namespace Player
 			UISprite sprite = go.GetComponent<UISprite>();
 			if (sprite != null && !string.IsNullOrEmpty(sprite.spriteName)) parts.Add("sprite " + sprite.spriteName);
 			UITexture tex = go.GetComponent<UITexture>();
-			if (tex != null && tex.mainTexture != null) parts.Add("texture " + tex.mainTexture.name + " " + tex.mainTexture.width + "x" + tex.mainTexture.height);
+			if (tex != null && tex.mainTexture != null) parts.Add("texture " + (tex.mainTexture.name.Length > 0 ? tex.mainTexture.name : "(image)") + " " + tex.mainTexture.width + "x" + tex.mainTexture.height);
 			UIInput input = go.GetComponent<UIInput>();
 			if (input != null) parts.Add("input \"" + input.value + "\"");
 			UIToggle toggle = go.GetComponent<UIToggle>();
