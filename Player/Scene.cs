@@ -41,6 +41,7 @@ namespace Player
 			cameraController = main.AddComponent<CameraController>();
 			login = main.AddComponent<LoginController>();
 			main.AddComponent<IntentController>();
+			new GameObject("DeletePlayerPrefs").AddComponent<DeletePlayerPrefs>();
 			PushNotificationController push = main.AddComponent<PushNotificationController>();
 
 			GameObject gamesGo = new GameObject("Games");

@@ -37,6 +37,7 @@ namespace Player
 			Clickable(logo, gameLogo, "ButtonClick");
 			Tex(logo, "Texture");
 			gameLogo.selectionHighlight = Tex(logo, "Highlight");
+			gameLogo.selectionHighlight.mainTexture = Blank("LogoHighlight");
 			for (int i = 1; i <= 3; i++)
 			{
 				GameObject b = Obj(logo, "Button" + i, new Vector3(-200 + 200 * (i - 1), -300, 0));
