@@ -12,7 +12,7 @@ namespace Player
 			GameObject scene3D = Obj(null, "EditorScene", false);
 			gui.pageEditorScene = scene3D;
 			modelEditor.sceneRoot = Obj(scene3D, "SceneRoot").transform;
-			modelEditor.modelRoot = Obj(scene3D, "ModelRoot").transform;
+			modelEditor.modelRoot = Obj(null, "ModelRoot").transform;
 			GameObject cam = Obj(scene3D, "ModelCamera", new Vector3(0, 6, -16));
 			cam.tag = "MainCamera";
 			cam.transform.LookAt(new Vector3(0, 4, 0));
