@@ -260,6 +260,10 @@ namespace Player
 			if (popup != null) parts.Add("popup \"" + popup.value + "\"");
 			UISlider slider = go.GetComponent<UISlider>();
 			if (slider != null) parts.Add("slider " + slider.value.ToString("0.00", CultureInfo.InvariantCulture));
+			Vuforia.QCARBehaviour ar = go.GetComponent<Vuforia.QCARBehaviour>();
+			if (ar != null && ar.enabled) parts.Add("AR camera " + (Vuforia.CameraDevice.IsRunning ? "running " + Vuforia.CameraDevice.Direction : "stopped") + ", feed scale " + ar.GetComponentInChildren<Camera>().transform.localScale);
+			GUITexture gt = go.GetComponent<GUITexture>();
+			if (gt != null && gt.enabled && gt.texture != null) parts.Add("background " + gt.texture.width + "x" + gt.texture.height);
 			return parts.Count > 0 ? string.Join(", ", parts) : null;
 		}
 	}

@@ -1,6 +1,6 @@
-// The start (not part of the app): `Player [--intent <json>]` builds the scene, then reads one
-// command a line from standard input until `quit` or the end of input. The app's log goes to
-// standard error.
+// The start (not part of the app): `Player [--intent <json>] [--sample]` builds the scene (with
+// --sample the PayPal sample's scene instead), then reads one command a line from standard input
+// until `quit` or the end of input. The app's log goes to standard error.
 using System;
 using UnityEngine;
 
@@ -13,7 +13,7 @@ namespace Player
 			string intent = null;
 			for (int i = 0; i + 1 < args.Length; i++)
 				if (args[i] == "--intent") intent = args[i + 1];
-			PlayerApp app = PlayerApp.Start(intent);
+			PlayerApp app = Array.IndexOf(args, "--sample") >= 0 ? PlayerApp.StartSample() : PlayerApp.Start(intent);
 			string line;
 			while (!app.Ended && (line = Console.ReadLine()) != null)
 			{

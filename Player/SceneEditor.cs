@@ -85,6 +85,7 @@ namespace Player
 			Button(page, "ButtonShareEmail", gui, "ShareEmail");
 			Button(page, "ButtonShareFacebook", gui, "ShareFacebook");
 			Button(page, "ButtonShareInstagram", gui, "ShareInstagram");
+			buttonPhoto = Button(page, "ButtonPhoto", null, null);
 		}
 
 		static UIScrollView ScrollView(GameObject parent, string name)

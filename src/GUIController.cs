@@ -179,6 +179,11 @@ public class GUIController : MonoBehaviour
 	
 	public void InitWelcomeGames(List<string> screen)
 	{
+		// The logos and buttons are built once, from templates destroyed below; a later login (a
+		// sign-out logs in anew) keeps them.
+		if (welcomeGameLogos != null)
+			return;
+
 		// List initial games, then overwrite by screen
 		
 		welcomeGameLogos = new List<Transform>();
@@ -256,8 +261,7 @@ public class GUIController : MonoBehaviour
 			gameButtons.Add(gameButton.GetComponent<UISprite>());
 		}
 		
-		// The templates are destroyed once every clone exists, so this method can only run once; a
-		// second call would instantiate from destroyed objects.
+		// The templates are destroyed once every clone exists; later calls return early above.
 		Destroy(gameLogoTemplate.gameObject);
 		Destroy(gameButtonTemplate.gameObject);
 		

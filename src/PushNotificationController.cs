@@ -35,7 +35,11 @@ public class PushNotificationController : MonoBehaviour
 		// Frame of login, compared in NotificationReceivedEvent; -1 until the first login.
 		activationFrame = Time.frameCount;
 		
-		// Subscribed on every login event; a repeated login adds the handlers again.
+		// Subscribed on every login event; dropped first, so that a repeated login (a sign-out logs
+		// in anew) does not add the handlers twice.
+		GoogleCloudMessagingManager.notificationReceivedEvent -= NotificationReceivedEvent;
+		GoogleCloudMessagingManager.registrationSucceededEvent -= RegistrationSucceededEvent;
+		GoogleCloudMessagingManager.registrationFailedEvent -= RegistrationFailedEvent;
 		GoogleCloudMessagingManager.notificationReceivedEvent += NotificationReceivedEvent;
 		GoogleCloudMessagingManager.registrationSucceededEvent += RegistrationSucceededEvent;
 		GoogleCloudMessagingManager.registrationFailedEvent += RegistrationFailedEvent;

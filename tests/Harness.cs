@@ -35,6 +35,8 @@ public class Harness : IDisposable
 		Device.Account = account;
 		Device.Cameras = cameras;
 		Device.Apps = "instagram";
+		// A new device: no Facebook session yet.
+		P31.FacebookSession.Reset();
 	}
 
 	// Starts (or restarts) the app and lets it log in.

@@ -38,12 +38,16 @@ namespace PayPalForUnity
 		public static void Purchase(string amount, string currency, string description)
 
 		{
-			// Only logs; after Init, purchasing does nothing.
+			// After Init, the purchase goes to PayPal's screen; its outcome comes back as a
+			// PayPalPaymentDidComplete or PayPalPaymentDidCancel message.
 			if (!initialized)
 			{
 				Debug.Log("A call to PayPal.Init() is required before making a purchase!");
 				return;
 			}
+#if UNITY_ANDROID
+			new AndroidJavaClass("com.telrodex.PayPalWrapper").CallStatic("createPayment", amount, currency, description);
+#endif
 		}
 		
 		public enum Environment

@@ -98,15 +98,20 @@ namespace UnityEngine
 		public static bool autorotateToPortrait { get { return toPortrait; } set { toPortrait = value; Follow(); } }
 		public static bool autorotateToPortraitUpsideDown { get { return toPortraitUpsideDown; } set { toPortraitUpsideDown = value; Follow(); } }
 
-		// Host side: the device is turned; the screen follows where auto-rotation allows it.
+		// Host side: the device is turned; the screen follows where auto-rotation allows it, and
+		// leaves an orientation that auto-rotation no longer allows for landscape.
 		public static void SetDeviceOrientation(ScreenOrientation o) { device = o; Follow(); }
+
+		static bool Allowed(ScreenOrientation o)
+		{
+			return (o != ScreenOrientation.Portrait || toPortrait) && (o != ScreenOrientation.PortraitUpsideDown || toPortraitUpsideDown);
+		}
 
 		static void Follow()
 		{
 			if (requested != ScreenOrientation.AutoRotation) { current = requested; return; }
-			if (device == ScreenOrientation.Portrait && !toPortrait) return;
-			if (device == ScreenOrientation.PortraitUpsideDown && !toPortraitUpsideDown) return;
-			current = device;
+			if (Allowed(device)) current = device;
+			else if (!Allowed(current)) current = ScreenOrientation.LandscapeLeft;
 		}
 	}
 
