@@ -80,7 +80,7 @@ public class ToolsTests
 
 		ProjectDataParser.UpdatePlaceholder(root, "Demo_P_round", "hat1", Placeholder("Placeholder_Hat", new Vector3(0, 3.5f, 0.5f), new Vector3(0, 90, 0)));
 		ProjectDataParser.UpdateVolume(root, "cap", 2.5f, 0.75f);
-		Assert.Empty(Debug.History.Skip(from).Where(l => l.StartsWith("Error")));
+		Assert.DoesNotContain(Debug.History.Skip(from), l => l.StartsWith("Error"));
 		ProjectDataParser.UpdatePlaceholder(root, "Demo_P_round", "hand1", Placeholder("Placeholder_Hand", Vector3.zero, Vector3.zero));
 		ProjectDataParser.UpdateVolume(root, "boot", 1, 1);
 		ProjectDataParser.AddPlaceholder(root, "Demo_X", Placeholder("Placeholder_Hat", Vector3.zero, Vector3.zero));

@@ -204,7 +204,7 @@ namespace UnityEngine
 		{
 			a %= 360f;
 			if (a < 0) a += 360f;
-			if (a > 359.9995f) a = 0;
+			if (a > 359.9995f || a == 0) a = 0;
 			return a;
 		}
 
