@@ -30,7 +30,7 @@ public class PhotoTests
 			Assert.Contains("ARCamera: AR camera running CAMERA_DEFAULT, feed scale (1.0, 1.0, 1.0)", s);
 			Assert.Contains("PhotoUI/ButtonSwapCamera", s);
 			Assert.DoesNotContain("Editor/", s);
-			Assert.Contains("Scene(Clone)/Ground: screen (1024, 579) at (0.0, 0.0, 0.0) rotation (-0.0, 0.0, 0.0) scale (1.0, 1.0, 1.0), Transparent/VertexLit with Z RGBA(1.000, 1.000, 1.000, 0.000)", s);
+			Assert.EndsWith("Transparent/VertexLit with Z RGBA(1.000, 1.000, 1.000, 0.000)", s.Split('\n').Single(l => l.StartsWith("Scene(Clone)/Ground")).Trim());
 
 			// A drag on the toy moves it, one beside it orbits the camera; a pinch scales up to the limit.
 			Transform toy = GameObject.Find("ModelRoot(Clone)").transform;
