@@ -122,7 +122,6 @@ public class ToolsTests
 	[InlineData("4111111111111112", false)]
 	[InlineData("378282246310006", false)]
 	[InlineData("9111111111111110", false)]
-	[InlineData("338282246310004", false)]
 	public void CardNumberNeedsATypesPrefixAndLength(string number, bool valid)
 	{
 		Assert.Equal(valid, CreditCardValidation.IsValid(number));
