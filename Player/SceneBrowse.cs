@@ -12,6 +12,7 @@ namespace Player
 			Label(gui.pageBrowse, "Title", "My toys");
 			gui.pageBrowseGames = Obj(uiRoot, "BrowseGames", false);
 			gui.browseGamesScrollView = ScrollView(gui.pageBrowseGames, "ScrollView");
+			gui.browseGamesScrollView.movement = UIScrollView.Movement.Vertical;
 			GameObject game = Obj(gui.browseGamesScrollView.gameObject, "BrowseGame", new Vector3(0, 600, 0));
 			gui.browseGameTemplate = game;
 			Label(game, "LabelName", string.Empty);

@@ -508,9 +508,9 @@ public class ModelEditor : MonoBehaviour {
 				GameData.Model assignedModelData = gameData.models[index];
 				for (int i = 0; i < data.models.Count; i++) {
 					ModelData.Model m = data.models[i];
-					// Entries whose parentId is this entry's index are placed into this
+					// Entries whose parentId is this entry's id are placed into this
 					// placeholder's children, found by their placeholderId.
-					if (m.parentId != thisIndex)
+					if (m.parentId != modelData.id)
 						continue;
 
 					int placeholderIndex = assignedModelData.GetPlaceholderIndex(m.placeholderId, true);

@@ -74,6 +74,34 @@ public class BrowseTests
 			h.Run("tap " + game + "Model(Clone)/Button1EditModel", "wait 3");
 			Assert.Equal(GUIController.ScreenType.Edit, h.App.scene.gui.GetCurrentScreen());
 			Assert.Equal("0", h.App.scene.modelEditor.modelIdPublic);
+
+			// Reopening browse with a selection scrolls to it each time, the list staying in view.
+			string robots = "BrowseGame(Clone)#1/";
+			string[] browse = { "tap ButtonShowSidebar", "wait 1", "tap ButtonBrowse", "wait 3" };
+			h.Run(browse);
+			h.Run("tap " + robots + "Model(Clone)/Button1EditModel", "wait 3");
+			h.Run(browse);
+			h.Run("tap " + robots + "Model(Clone)#1/Button1EditModel", "wait 3");
+			h.Run(browse);
+			Assert.Contains(robots + "LabelName: \"Robot Toys\"", h.Show());
+			Assert.Contains(robots + "Model(Clone)#1/Button3DeleteModel", h.Show());
+		}
+	}
+
+	[Fact]
+	public void PartInAnotherPartsPlaceholderComesBackWhereItWas()
+	{
+		using (Harness h = EditorTests.OpenNewModel(new Harness()))
+		{
+			// Hat slot left empty; viking helmet with glasses in its own slot, and glasses on the character.
+			h.Run("tap PlaceholderButton(Clone)#3", "wait 1", "tap ModelButton(Clone)#1", "wait 1",
+				"tap PlaceholderButton(Clone)#5", "wait 1", "tap ModelButton(Clone)#1", "wait 1",
+				"tap PlaceholderButton(Clone)#4", "wait 1", "tap ModelButton(Clone)#0", "wait 1",
+				"key Escape", "key Escape", "wait 3", "tap Strip/Game0/Button1", "wait 3");
+			string show = h.Show();
+			Assert.Contains("character/helmet/helmet_viking-low(Clone)", show);
+			Assert.Contains("character/helmet/glasses/glasses_star-low(Clone)", show);
+			Assert.Contains("character/glasses/glasses_round-low(Clone)", show);
 		}
 	}
 

@@ -37,12 +37,6 @@ public class RequestFields
         int b = type.IndexOf("boundary=", StringComparison.OrdinalIgnoreCase);
         if (type.StartsWith("multipart/", StringComparison.OrdinalIgnoreCase) && b >= 0)
             boundary = type.Substring(b + 9).Split(';')[0].Trim().Trim('"');
-        else if (body.Length > 2 && body[0] == '-' && body[1] == '-')
-        {
-            // Multipart body sent without its header (raw form data): the first line is the boundary.
-            int eol = IndexOf(body, Encoding.ASCII.GetBytes("\r\n"), 0);
-            if (eol > 2) boundary = Encoding.ASCII.GetString(body, 2, eol - 2);
-        }
         if (boundary != null) ParseMultipart(body, boundary, f);
         else f.ParseUrlEncoded(Encoding.Latin1.GetString(body));
         return f;

@@ -298,12 +298,6 @@ namespace UnityEngine
 				if (!c.finished && Ready(c)) Step(c);
 		}
 
-		public static bool HasCoroutines(MonoBehaviour owner)
-		{
-			foreach (Coroutine c in coroutines) if (c.owner == (object)owner) return true;
-			return false;
-		}
-
 		internal static void Destroy(Object o)
 		{
 			if (ReferenceEquals(o, null) || o.destroyed || o.destroyPending) return;

@@ -63,9 +63,6 @@ namespace UnityEngine
 	public class WWW : IDisposable
 	{
 		static readonly HttpClient http = new HttpClient { Timeout = TimeSpan.FromSeconds(30) };
-		// Requests completed by this process, for the host's log.
-		public static int RequestCount;
-
 		public readonly string url;
 		public string error;
 		public byte[] bytes = new byte[0];
@@ -82,7 +79,6 @@ namespace UnityEngine
 		public WWW(string url, byte[] postData, Dictionary<string, string> headers)
 		{
 			this.url = url;
-			RequestCount++;
 			try
 			{
 				if (url.StartsWith("file://")) bytes = File.ReadAllBytes(url.Substring(7));

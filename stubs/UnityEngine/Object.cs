@@ -25,7 +25,6 @@ namespace UnityEngine
 		string objName = string.Empty;
 
 		public virtual string name { get { return objName; } set { objName = value; } }
-		public int GetInstanceID() { return id; }
 
 		static bool IsNull(Object o) { return ReferenceEquals(o, null) || o.destroyed; }
 		public static implicit operator bool(Object o) { return !IsNull(o); }
@@ -194,7 +193,6 @@ namespace UnityEngine
 		}
 		public void StopCoroutine(string methodName) { EngineHost.StopCoroutines(this, methodName, null); }
 		public void StopCoroutine(IEnumerator routine) { EngineHost.StopCoroutines(this, null, routine); }
-		public void StopAllCoroutines() { EngineHost.StopCoroutines(this, null, null); }
 	}
 
 	public class YieldInstruction { }
@@ -247,7 +245,6 @@ namespace UnityEngine
 			}
 		}
 		static float Div(float a, float b) { return b != 0 ? a / b : a; }
-		public void SetParent(Transform p) { parent = p; }
 
 		public Transform root { get { return parentT == null ? this : parentT.root; } }
 		public int childCount { get { return children.Count; } }

@@ -28,7 +28,6 @@ namespace UnityEngine
 		public Material(Shader shader) { this.shader = shader; name = shader != null ? shader.name : string.Empty; }
 		public void SetTexture(string property, Texture t) { properties[property] = t; }
 		public void SetFloat(string property, float v) { properties[property] = v; }
-		public Texture GetTexture(string property) { object t; return properties.TryGetValue(property, out t) ? t as Texture : null; }
 		internal override Object CloneAsset()
 		{
 			Material m = (Material)base.CloneAsset();
@@ -318,7 +317,6 @@ namespace UnityEngine
 	public class Camera : Behaviour
 	{
 		public float fieldOfView = 60f;
-		public float nearClipPlane = 0.3f;
 		public int cullingMask = -1;
 		public float depth;
 		public RenderTexture targetTexture;

@@ -210,8 +210,7 @@ namespace UnityEngine
 
 	public class AudioSource : Behaviour
 	{
-		public AudioClip lastPlayed;
-		public void PlayOneShot(AudioClip clip, float volume) { lastPlayed = clip; }
+		public void PlayOneShot(AudioClip clip, float volume) { }
 	}
 
 	public struct Keyframe

@@ -34,9 +34,6 @@ namespace Vuforia
 		Status status = Status.UNKNOWN;
 		readonly List<ITrackableEventHandler> handlers = new List<ITrackableEventHandler>();
 
-		// Host side: the target's current status.
-		public Status CurrentStatus { get { return status; } }
-
 		void Awake() { Know(this); }
 		void OnDestroy() { known.Remove(this); }
 
