@@ -77,8 +77,6 @@ namespace Player
 			move.layerMask = 1 << LayerMask.NameToLayer("Model");
 			move.tag = "Untagged";
 			move.scaleSpeed = 0.05f;
-			move.yMin = 60;
-			move.yMax = 120;
 			move.orbitSpeed = new Vector3(0.2f, 0.2f, 0);
 			move.scaleDistanceImpact = new AnimationCurve(new Keyframe(0, 0), new Keyframe(1, 4));
 			photo.calrotixMoveController = move;

@@ -210,10 +210,10 @@ public class Analytics {
 	}
 
 	public static void TutorialSkip() {
-		EndTimedEvent("/tutorial/skip");
+		LogEvent("/tutorial/skip");
 	}
 
 	public static void TutorialCompleted() {
-		EndTimedEvent("/tutorial/completed");
+		LogEvent("/tutorial/completed");
 	}
 }

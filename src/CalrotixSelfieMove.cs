@@ -14,8 +14,8 @@ public class CalrotixSelfieMove : MonoBehaviour {
 	public float mobileScaleSpeed = 0.1f;
 	public float minZoom = 0.3f;
 	public float maxZoom = 3f;
-	public float yMax = 30.0f; // theta max for deg
-	public float yMin = -30.0f; // theta min for deg
+	public float yMax = 120.0f; // theta max for deg, the camera's angle from up
+	public float yMin = 60.0f; // theta min for deg
 	
 	//Move
 	private bool characterMove= false;

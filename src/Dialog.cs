@@ -21,8 +21,9 @@ public class Dialog : MonoBehaviour
 
     public bool IsShown()
     {
-        // Hidden when dialogShown is false, even if the object is active.
-        return (gameObject.activeSelf || gameObject.activeInHierarchy) && dialogShown;
+        // Hidden when dialogShown is false, even if the object is active, or when a parent is
+        // inactive.
+        return gameObject.activeInHierarchy && dialogShown;
     }
 
     public int GetDepth()

@@ -123,7 +123,10 @@ public class LoginController : MonoBehaviour {
 			Destroy(profilePicture);
 			profilePicture = request.textureNonReadable;
 			if (saveProfilePicture) {
-				File.WriteAllBytes(GetProfilePictureFilePath(), request.texture.EncodeToPNG());
+				// request.texture makes a readable copy, used only for the PNG.
+				Texture2D readable = request.texture;
+				File.WriteAllBytes(GetProfilePictureFilePath(), readable.EncodeToPNG());
+				Destroy(readable);
 			}
 		}
 		if (sendSocialAccount) {
@@ -177,7 +180,7 @@ public class LoginController : MonoBehaviour {
 					if (emails.Length < 1) {
 						Debug.Log("No emails received");
 					}
-					string email = emails[0]["value"].ToString();
+					string email = emails.Length < 1 ? string.Empty : emails[0]["value"].ToString();
 					string id = info["id"].ToString();
 					string displayName = info["displayName"].ToString();
 					string profilePictureUrl = ((Dictionary<string, object>) info["image"])["url"].ToString();

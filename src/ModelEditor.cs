@@ -100,6 +100,8 @@ public class ModelEditor : MonoBehaviour {
 			ApplyRotation();
 			ApplyScale();
 
+			// A reused placeholder gets a new marker in place of its old one.
+			UnityEngine.Object.Destroy(visualPlaceholder);
 			visualPlaceholder = Instantiate(placeholderPrefab) as GameObject;
 			visualPlaceholder.name = groupGO.name + "_VisualPlaceholder";
 			visualPlaceholder.transform.parent = groupGO.transform;
@@ -258,6 +260,8 @@ public class ModelEditor : MonoBehaviour {
 
 			if (index < 0) {
 				assignedModelData = null;
+				// The emptied placeholder drops its child placeholders and their models.
+				UpdateChildren(oldIndex, index, placeholders, data, placeholderPrefab);
 
 				if (placeholderData.tagData.type == GameData.PlaceholderType.Decal) {
 					Placeholder connectedPlaceholder = placeholders.Find(
@@ -626,8 +630,8 @@ public class ModelEditor : MonoBehaviour {
 			}
 			ColliderReference c = model.GetComponent<ColliderReference>();
 			// Bounds are a cube around the collider sphere, scaled by the user scale: radius 0.5
-			// at scale 2 gives a side of 2.
-			return new Bounds(groupGO.transform.TransformPoint(c.center * scale), Vector3.one * (c.radius * 2f * scale));
+			// at scale 2 gives a side of 2. TransformPoint already applies the scale to the centre.
+			return new Bounds(groupGO.transform.TransformPoint(c.center), Vector3.one * (c.radius * 2f * scale));
 		}
 	}
 
@@ -1077,10 +1081,12 @@ public class ModelEditor : MonoBehaviour {
 			return;
 
 		int index = 0;
+		// A recent pick is skipped only while fewer picks are kept than there are sounds, so one
+		// or two sounds still play.
 		do {
 			index = UnityEngine.Random.Range(0, sounds.Count);
 		}
-		while (lastPlayedSounds.Contains(index));
+		while (lastPlayedSounds.Contains(index) && lastPlayedSounds.Count < sounds.Count);
 
 		lastPlayedSounds.Add(index);
 		// Only the last two picks are kept, so a clip may come back on the third call after it

@@ -196,6 +196,9 @@ public class NavigationController : MonoBehaviour
 			}
 		}
 
+		if (navigation == Navigation.Back)
+			navigationQueue.RemoveAt(navigationQueue.Count-1);
+
 		if (navigation == Navigation.Redirect)
 		{
 			// Only the welcome view is kept beneath the target; a redirect to welcome leaves it as
@@ -263,12 +266,11 @@ public class NavigationController : MonoBehaviour
 		if (PhotoController.instance.isOpen)
 			return;
 
-		// Needs at least two entries: the top is popped and the one beneath it is reopened with
-		// Back, so it is not pushed again.
+		// Needs at least two entries: the one beneath the top is reopened with Back, so it is not
+		// pushed again; the top is popped once the editor's work is saved.
 		if (navigationQueue.Count >= 2)
 		{
 			View targetView = navigationQueue[navigationQueue.Count-2];
-			navigationQueue.RemoveAt(navigationQueue.Count-1);
 
 			StartCoroutine(OpenScreenCo(
 				targetView.screen,
@@ -359,8 +361,9 @@ public class NavigationController : MonoBehaviour
 		ProjectData.Project project = mainController.projectData.GetProjectById(projectId);
 
 		// Reopening a model of the project already loaded reuses its game data and assets; only
-		// the per-model loaded flags are reset so the editor loads the models again.
-		if (lastProjectId == projectId)
+		// the per-model loaded flags are reset so the editor loads the models again. A model that
+		// failed to load opens nothing.
+		if (lastProjectId == projectId && success.val)
 		{
 			foreach (GameData.Model model in gameData.models)
 			{
@@ -376,6 +379,9 @@ public class NavigationController : MonoBehaviour
 			Analytics.ModelOpen(projectId, modelId, modelId == kModelIdNewModel, guiController.GetCurrentScreen());
 			
 			ProjectDataParser.AssetLoader assetLoader;
+			// gameData is replaced here, so the last project counts as loaded again only after a
+			// full load.
+			lastProjectId = string.Empty;
 			string dataFileText = mainController.projectData.GetProjectById(projectId).dataFileText;
 			string pathName = mainController.projectData.GetProjectById(projectId).pathName;
 			ProjectDataParser.ParseGameFOML(dataFileText, pathName, true, true, null, mainController, 

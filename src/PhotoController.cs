@@ -46,6 +46,7 @@ public class PhotoController : MonoBehaviour
 	
 	private bool capturingPhoto = false;
 	private bool loadingCamera = false;
+	private bool closing = false;
 	
 	public GameObject photoRoot;
 	
@@ -79,13 +80,14 @@ public class PhotoController : MonoBehaviour
 		ARCamera.gameObject.SetActive(false);
 		
 		if (renderTexture == null) {
-			// The fallback texture is sized to the screen at start, so a captured photo keeps that
-			// resolution even after rotation.
+			// The fallback texture is sized to the screen at start; a capture after a rotation
+			// makes it anew at the new size.
 			renderTexture = new RenderTexture(Screen.width, Screen.height, 32, RenderTextureFormat.Default, RenderTextureReadWrite.Default);	
 		}
 	}
 	
 	List<Material> materials = new List<Material>();
+	Dictionary<Material, Shader> originalShaders = new Dictionary<Material, Shader>();
 	
 	/// <summary>
 	/// Appends to the list without clearing it, so each call adds the same materials again. It
@@ -133,6 +135,7 @@ public class PhotoController : MonoBehaviour
 			// vertex-lit transparent one so the alpha fade can be seen.
 			if(!materials[i].shader.name.Contains("Transparent"))
 			{
+				originalShaders[materials[i]] = materials[i].shader;
 				materials[i].shader = shaderTransperant;	
 			}
 		}
@@ -142,13 +145,14 @@ public class PhotoController : MonoBehaviour
 	{
 		for(int i = 0; i < materials.Count; i++)
 		{
-			// Only materials switched by changeToTransperant carry a VertexLit shader, so those
-			// are the ones restored to Diffuse.
-			if(materials[i].shader.name.Contains("VertexLit"))
+			// Only materials switched by changeToTransperant get back the shader they had.
+			Shader original;
+			if(originalShaders.TryGetValue(materials[i], out original))
 			{
-				materials[i].shader = shaderDiffuse;
+				materials[i].shader = original;
 			}
 		}
+		originalShaders.Clear();
 	}
 	
 	// Update is called once per frame
@@ -293,6 +297,10 @@ public class PhotoController : MonoBehaviour
 	
 	public void close()
 	{
+		// A second close during the close fade is ignored.
+		if(closing)
+			return;
+		closing = true;
 		openAnimation.playCloseAnimation();
 		photoBackgroundCamera.SetActive(false);
 		StartCoroutine(animateObjectAlphaReverse());			
@@ -385,6 +393,8 @@ public class PhotoController : MonoBehaviour
 		}	
 		
 		photoBackgroundCamera.SetActive(true);
+		// The previous capture is freed before the new one takes its place.
+		Destroy(backgroundGUITexture.texture);
 		backgroundGUITexture.texture = RTImage(gameARCamera);
 
 		// Turning off the live AR camera leaves the captured texture as the background.
@@ -412,6 +422,12 @@ public class PhotoController : MonoBehaviour
 	
 	UnityEngine.Texture2D RTImage(Camera cam) 
 	{
+		// After a rotation the texture is made anew at the screen's current size.
+		if(renderTexture.width != Screen.width || renderTexture.height != Screen.height)
+		{
+			Destroy(renderTexture);
+			renderTexture = new RenderTexture(Screen.width, Screen.height, 32, RenderTextureFormat.Default, RenderTextureReadWrite.Default);
+		}
 		// ReadPixels copies from the active render texture, so the target is made active before
 		// the read and the previous one is restored afterward.
 		cam.targetTexture = renderTexture;
@@ -420,7 +436,7 @@ public class PhotoController : MonoBehaviour
 		
 		cam.Render(); 
 		
-		// A new Texture2D is allocated on every capture.
+		// A new Texture2D is allocated on every capture; the caller frees the previous one.
 		UnityEngine.Texture2D tx = new UnityEngine.Texture2D(cam.targetTexture.width, cam.targetTexture.height); 
 		tx.ReadPixels(new Rect(0, 0, cam.targetTexture.width, cam.targetTexture.height), 0, 0); 
 		tx.Apply(); 
@@ -531,6 +547,7 @@ public class PhotoController : MonoBehaviour
 		ARCamera.gameObject.SetActive(false);
 		photoBackgroundCamera.SetActive(false);
 		isOpen = false;
+		closing = false;
 		
 		changeToDiffuse();
 		

@@ -35,7 +35,7 @@ public class PhotoOrientation : MonoBehaviour
 			// Without a tweener the transform keeps its position.
 			if(tweenPosition)
 			{
-				transform.localPosition = tweenPosition.from;
+				transform.localPosition = tweenFrom;
 			}
 		}
 	}

@@ -770,6 +770,13 @@ public class ProjectDataParser {
 				foreach (var model in includedData.models) {
 					if (includeObjects.Count == 0 || includeObjects.Contains (model.uid) ) {
 						data.AddModel (model);
+						// Its model and texture bundles, kept out of the assets list, are
+						// downloaded with the project's own.
+						foreach (var bundle in model.GetBundlesToLoad ()) {
+							if (!assetLoader.assetsBundles.ContainsKey (bundle.Key)) {
+								assetLoader.assetsBundles.Add (bundle.Key, bundle.Value);
+							}
+						}
 						if (includeObjects.Count > 0) {
 							includeObjects.Remove (model.uid);
 							if (includeObjects.Count == 0) {

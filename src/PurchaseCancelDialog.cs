@@ -10,7 +10,7 @@ public class PurchaseCancelDialog : MonoBehaviour
     public ServerController serverController;
 
     public Transform mainText;
-    private float mainTextY;
+    private float mainTextY = float.NaN;
     public GameObject checkbox;
     public UIToggle checkboxLast;
     public UILabel checkboxLastLabel;
@@ -41,7 +41,7 @@ public class PurchaseCancelDialog : MonoBehaviour
         }
 
         // store the original position of mainText
-        if (mainTextY == 0)
+        if (float.IsNaN(mainTextY))
         {
             mainTextY = mainText.localPosition.y;
         }

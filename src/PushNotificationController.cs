@@ -48,6 +48,14 @@ public class PushNotificationController : MonoBehaviour
 		GoogleCloudMessaging.checkForNotifications();
 	}
 
+	void OnDestroy()
+	{
+		// The events are static, so they would call this destroyed component later.
+		GoogleCloudMessagingManager.notificationReceivedEvent -= NotificationReceivedEvent;
+		GoogleCloudMessagingManager.registrationSucceededEvent -= RegistrationSucceededEvent;
+		GoogleCloudMessagingManager.registrationFailedEvent -= RegistrationFailedEvent;
+	}
+
 	int notificationCount;
 	MainController mainController;
 	NavigationController navigationController;

@@ -5,6 +5,7 @@ using System.Text;
 using SimpleJSON;
 using System.IO;
 using System;
+using System.Globalization;
 
 public class ServerController : MonoBehaviour
 {
@@ -223,6 +224,7 @@ public class ServerController : MonoBehaviour
 					        project.icon = uiview.Load("Icon", typeof(Texture2D)) as Texture2D;
 					        project.logo = uiview.Load("Logo", typeof(Texture2D)) as Texture2D;
 						}
+				    }
 						
 			            if ((string.IsNullOrEmpty(project.pId) && string.IsNullOrEmpty(project.dataFileText)) || (!string.IsNullOrEmpty(project.pId)
                             && (project.icon == null
@@ -233,7 +235,6 @@ public class ServerController : MonoBehaviour
 				            projectsDownloaded = false;
                             break;
 			            }				    
-				    }
 
 					downloaded++;
 				}
@@ -514,6 +515,10 @@ public class ServerController : MonoBehaviour
         {
             Debug.LogError("It should have sessionId by now!");
         }
+        while (waitingForSessionId)
+        {
+            yield return new WaitForSeconds(1);
+        }
 
         WWW request = new WWW(kServerURL + "proto/register/push/?suid=" + EscStr(sessionId) + "&regID=" + EscStr(id));
         yield return request;
@@ -565,11 +570,11 @@ public class ServerController : MonoBehaviour
             kServerURL + "proto/purchase/save/?" + 
             "suid=" + sessionId +
             "&pid=" + data.id +
-            "&price=" + price +
-            "&volume=" + volumeReal +
-            "&volume_interpolated=" + volumeInterpolated +
+            "&price=" + price.ToString(CultureInfo.InvariantCulture) +
+            "&volume=" + volumeReal.ToString(CultureInfo.InvariantCulture) +
+            "&volume_interpolated=" + volumeInterpolated.ToString(CultureInfo.InvariantCulture) +
             "&model_type=" + (solid ? "solid" : "hollow") +
-            "&model_size=" + data.modelSize +
+            "&model_size=" + data.modelSize.ToString(CultureInfo.InvariantCulture) +
             "&email=" + EscStr(email) +
             (saveDelivery ? 
                 "&country=" + EscStr(data.delivery.country) +
@@ -658,9 +663,9 @@ public class ServerController : MonoBehaviour
         form.AddField("suid", sessionId);
         form.AddField("pid", data.id);
         
-        form.AddField("price", price.ToString());
-        form.AddField("volume", volumeReal.ToString());
-        form.AddField("volume_interpolated", volumeInterpolated.ToString());
+        form.AddField("price", price.ToString(CultureInfo.InvariantCulture));
+        form.AddField("volume", volumeReal.ToString(CultureInfo.InvariantCulture));
+        form.AddField("volume_interpolated", volumeInterpolated.ToString(CultureInfo.InvariantCulture));
         form.AddField("model_type", solid ? "solid" : "hollow");
 
         form.AddField("billing_via", paymentType);
@@ -780,6 +785,9 @@ public class ServerController : MonoBehaviour
 
         public void Remove(string modelId)
         {
+            VersionedThumb thumb;
+            if (thumbs.TryGetValue(modelId, out thumb))
+                UnityEngine.GameObject.Destroy(thumb.thumb);
             thumbs.Remove(modelId);
         }
 
@@ -807,7 +815,12 @@ public class ServerController : MonoBehaviour
                 versionedThumb.saveVersion = saveVersion;
                 thumbs.Add(modelId, versionedThumb);
                 if (!thumbCached)
-                    SaveThumb(modelId, saveVersion, request.texture.EncodeToPNG());
+                {
+                    // request.texture makes a readable copy, used only for the PNG.
+                    Texture2D readable = request.texture;
+                    SaveThumb(modelId, saveVersion, readable.EncodeToPNG());
+                    UnityEngine.GameObject.Destroy(readable);
+                }
                 thumb.val = versionedThumb.thumb;
             }
         }

@@ -278,6 +278,7 @@ public class ShareDialog : MonoBehaviour {
             ModelEditor.SelectModel(selected, 0f);
         }
         photoCamera.ResetAspect();
+        bgCamera.ResetAspect();
         photoCamera.cullingMask = previousMask;
         disableObject.SetActive(true);
         return result;

@@ -21,6 +21,7 @@ public class StatusUpdate : MonoBehaviour
 		label.text = status;
 		tweenPosition.ResetToBeginning();
 		tweenAlpha.ResetToBeginning();
+		tweenAlpha.enabled = false;
 		tweenPosition.PlayForward();
 	}
 	

@@ -16,6 +16,7 @@ public class TutorialScreen : MonoBehaviour {
     public GameObject buttonSkip;
 
     public MonoBehaviour couroutineHost;
+    IEnumerator restoreSleepSetting;
 
     void Awake(){
         // The session counter is read and incremented on every Awake, so the first session hides
@@ -55,7 +56,8 @@ public class TutorialScreen : MonoBehaviour {
 
             // Stops any pending restore from an earlier viewing so it cannot reset the sleep
             // timeout during this video.
-            couroutineHost.StopCoroutine("RestoreSleepSetting");
+            if(restoreSleepSetting != null)
+                couroutineHost.StopCoroutine(restoreSleepSetting);
             Screen.sleepTimeout = SleepTimeout.NeverSleep;
             Debug.Log("Playing movie");
             Handheld.PlayFullScreenMovie(serverController.videoUrl, Color.black, FullScreenMovieControlMode.CancelOnInput, FullScreenMovieScalingMode.AspectFit);
@@ -87,7 +89,8 @@ public class TutorialScreen : MonoBehaviour {
             Analytics.TutorialCompleted();
             // Runs on couroutineHost because this object was just deactivated and could not run a
             // coroutine itself.
-            couroutineHost.StartCoroutine(RestoreSleepSetting());
+            restoreSleepSetting = RestoreSleepSetting();
+            couroutineHost.StartCoroutine(restoreSleepSetting);
         }
     }
 

@@ -39,9 +39,26 @@ public class EditorTests
 			Assert.Equal("Heroes_helmet_viking", Slot(h, "helmet").assignedModelData.uid);
 			Assert.Equal(-1, Slot(h, "hat").index);
 			Assert.DoesNotContain("hat_cap-low", h.Show());
+			// The helmet's own glasses slot goes with it when it is cut.
+			h.Run("tap PlaceholderButton(Clone)#5", "wait 1", "tap ModelButton(Clone)#1", "wait 1", "tap PlaceholderButton(Clone)#3", "wait 1");
+			Assert.Contains("helmet/glasses/glasses_star-low(Clone)", h.Show());
 			h.Run("tap ModelButton(Clone)#0", "wait 1");
 			Assert.Equal(-1, Slot(h, "helmet").index);
 			Assert.DoesNotContain("helmet_viking-low", h.Show());
+			Assert.DoesNotContain("glasses_star-low", h.Show());
+			Assert.Equal(5, h.App.scene.modelEditor.GetPlaceholders().Count);
+		}
+	}
+
+	// The second game has two sounds; the open and each pick play one.
+	[Fact]
+	public void AGameWithTwoSoundsKeepsTakingParts()
+	{
+		using (Harness h = new Harness())
+		{
+			h.Start().Run("tap Welcome/GameButtons/Game1", "wait 2", "tap WelcomeGames/Strip/Game1", "wait 3");
+			h.Run("tap PlaceholderButton(Clone)#2", "wait 1", "tap ModelButton(Clone)#1", "wait 1", "tap ModelButton(Clone)#2", "wait 1");
+			Assert.Equal("Robots_hat_cone", Slot(h, "hat").assignedModelData.uid);
 		}
 	}
 

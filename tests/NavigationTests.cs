@@ -39,7 +39,7 @@ public class NavigationTests
 			Assert.Equal(SleepTimeout.NeverSleep, Screen.sleepTimeout);
 			h.Run("resume", "wait 1");
 			Assert.DoesNotContain(Tutorial, h.Show());
-			Assert.True(Logged(log, "/tutorial/completed"));
+			Assert.True(Logged(log, "Flurry Event /tutorial/completed"));
 			h.Run("wait 60");
 			Assert.Equal(SleepTimeout.SystemSetting, Screen.sleepTimeout);
 
@@ -48,7 +48,7 @@ public class NavigationTests
 			log = Debug.History.Count;
 			h.Run("tap ButtonSkip");
 			Assert.DoesNotContain(Tutorial, h.Show());
-			Assert.True(Logged(log, "/tutorial/skip"));
+			Assert.True(Logged(log, "Flurry Event /tutorial/skip"));
 			h.Start();
 			Assert.Contains(Tutorial + "Image", h.Show());
 			h.Start();
@@ -105,8 +105,19 @@ public class NavigationTests
 			h.Run("key Menu", "wait 1", "key Escape", "wait 1");
 			Assert.DoesNotContain(SidebarMenu, h.Show());
 			Assert.Equal(GUIController.ScreenType.Edit, gui.GetCurrentScreen());
+			// A save that fails keeps the editor and its place in the history.
+			string suid;
+			lock (Harness.Server.Sync)
+			{
+				suid = Harness.Server.Sessions.Single(s => s.Value == PlayerPrefs.GetString("ServerController.UserId")).Key;
+				Harness.Server.Sessions.Remove(suid);
+			}
 			h.Run("key Escape", "wait 3");
+			Assert.Contains("MessageDialog/Title: \"Session expired\"", h.Show());
+			lock (Harness.Server.Sync) Harness.Server.Sessions[suid] = PlayerPrefs.GetString("ServerController.UserId");
+			h.Run("tap MessageDialog/ButtonOK", "key Escape", "wait 3");
 			Assert.Equal(GUIController.ScreenType.Welcome, gui.GetCurrentScreen());
+			Assert.DoesNotContain("\"Exit\"", h.Show());
 
 			// A sidebar entry redirects: the history starts anew from welcome.
 			h.Run("tap WelcomeGames/Strip/Game0", "wait 3", "key Menu", "wait 1", "tap ButtonBrowse", "wait 3", "key Escape", "wait 2");

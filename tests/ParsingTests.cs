@@ -123,5 +123,8 @@ public class ParsingTests
 		Assert.Equal(-1, character.GetPlaceholderIndex("nose1"));
 		Assert.Contains(character.GetBundlesToLoad().Keys, k => k.EndsWith("Robots/Models/Robots-char_bolt.unity3d"));
 		Assert.Contains(loader.assetsBundles.Keys, k => k.EndsWith("Robots/Icons/Robots-icons.unity3d"));
+		// An included model's own bundle is downloaded with the project's; a model left out is not.
+		Assert.Contains(loader.assetsBundles.Keys, k => k.EndsWith("Heroes/Models/Heroes-hat_cap.unity3d"));
+		Assert.DoesNotContain(loader.assetsBundles.Keys, k => k.EndsWith("Heroes/Models/Heroes-hat_tophat.unity3d"));
 	}
 }

@@ -44,6 +44,7 @@ public class PhotoTests
 			h.Run("dragat 300 300 400 0");
 			Assert.Equal(moved, toy.position);
 			Assert.True(cam.transform.position.x > 5);
+			Assert.Equal(camStart.y, cam.transform.position.y, 3);
 			Assert.Equal(distance, Vector3.Distance(cam.transform.position, moved), 3);
 			h.Run("pinch 1024 768 1.5");
 			Assert.InRange(toy.localScale.x, 1.5f, 1.7f);
@@ -59,6 +60,7 @@ public class PhotoTests
 			Assert.DoesNotContain("AR camera", s);
 			Assert.Contains("\"You still can position, rotate and scale calrotix. \\n Share picture when ready.\"", s);
 			Assert.Contains("ShareLandscape/ButtonRetake", s);
+			Texture first = PhotoController.instance.backgroundGUITexture.texture;
 			h.Run("key Escape", "wait 2");
 			s = h.Show();
 			Assert.Contains("AR camera running CAMERA_DEFAULT", s);
@@ -78,6 +80,8 @@ public class PhotoTests
 			h.Run("orient portrait", "wait 0.5", "tap ButtonTakePhoto", "wait 1", "tap SharePortrait/ButtonShareEmail", "wait 0.5",
 				"type PortraitShareDialog/ShareEmail/FieldEmails friend@example.com", "tap ButtonSendSelfie", "wait 2");
 			SentEmail mail = Harness.Server.EmailsSent.Skip(sent).Single();
+			// Each capture frees the one before it.
+			Assert.True(first == null && PhotoController.instance.backgroundGUITexture.texture != null);
 			Assert.True(mail.Selfie);
 			Assert.Equal(new[] { "friend@example.com" }, mail.To);
 

@@ -1,4 +1,5 @@
 // Jobs 9 and 10: order a 3D print of a model, and cancel an order.
+using System.Globalization;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -63,9 +64,15 @@ public class PurchaseTests
 		}
 	}
 
+	// On a device whose locale writes a decimal comma, so the numbers must reach the server in its
+	// format.
 	[Fact]
 	public void PaidPaymentExecutesTheOrderAndBrowseShowsItOrdered()
 	{
+		CultureInfo culture = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+		try
+		{
 		using (Harness h = OpenPurchase(new Harness()))
 		{
 			FillPages(h);
@@ -78,6 +85,8 @@ public class PurchaseTests
 			Assert.Contains("Model(Clone)#1/LabelStatus: \"Ordered\"", show);
 			Assert.Contains("Model(Clone)#1/Button1EditModel: sprite ButtonView3D", show);
 		}
+		}
+		finally { CultureInfo.CurrentCulture = culture; }
 	}
 
 	[Fact]

@@ -1,6 +1,8 @@
 // Jobs 2 and 3: the welcome screen's game strip, game buttons, logos, recent models and the
 // more-games request.
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -59,6 +61,49 @@ public class WelcomeTests
 			h.Run("tap WelcomeGames/Strip/Game0/Button1", "wait 3");
 			Assert.Equal(GUIController.ScreenType.Edit, h.App.scene.gui.GetCurrentScreen());
 			Assert.EndsWith("&pid=1&mid=" + mid, LastLoad());
+		}
+	}
+
+	// A backend whose second game lacks a model bundle: a model that fails to load opens nothing,
+	// and after the second game fails a model of the first is loaded anew.
+	[Fact]
+	public void FailedLoadsOpenNothingAndTheFirstGamesModelStillOpens()
+	{
+		string catalog = Path.Combine(Path.GetTempPath(), "toy-catalog-" + Guid.NewGuid().ToString("N"));
+		foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "catalog"), "*", SearchOption.AllDirectories))
+		{
+			string to = Path.Combine(catalog, Path.GetRelativePath(Path.Combine(AppContext.BaseDirectory, "catalog"), f));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to);
+		}
+		File.Delete(Path.Combine(catalog, "Robots", "Models", "Robots-char_bolt.unity3d"));
+		Backend server = new Backend(Path.Combine(catalog, "outbox"), catalog);
+		server.Start(0);
+		try
+		{
+			using (Harness h = new Harness())
+			{
+				Device.Backend = server.BaseUrl;
+				h.Start().Run("key Escape", "tap WelcomeGames/Strip/Game0", "wait 3", "key Escape", "wait 3");
+				SavedModel saved;
+				lock (server.Sync) { saved = server.Models.Values.Single(); server.Models.Remove(saved.Id); }
+				int log = Debug.History.Count;
+				h.Run("tap WelcomeGames/Strip/Game0/Button1", "wait 3");
+				Assert.Contains("MessageDialog/Title: \"Model not found\"", h.Show());
+				Assert.DoesNotContain(Debug.History.Skip(log), l => l.Contains("Exception"));
+				lock (server.Sync) server.Models[saved.Id] = saved;
+
+				h.Run("tap MessageDialog/ButtonOK", "tap Welcome/GameButtons/Game1", "wait 2", "tap WelcomeGames/Strip/Game1", "wait 3");
+				Assert.Contains("failed to download project assets", h.Show());
+				h.Run("tap MessageDialog/ButtonOK", "tap Welcome/GameButtons/Game0", "wait 2", "tap WelcomeGames/Strip/Game0/Button1", "wait 3");
+				Assert.Equal(GUIController.ScreenType.Edit, h.App.scene.gui.GetCurrentScreen());
+				Assert.Contains("character/char_knight-low(Clone)", h.Show());
+			}
+		}
+		finally
+		{
+			server.Stop();
+			Directory.Delete(catalog, true);
 		}
 	}
 

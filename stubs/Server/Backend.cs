@@ -240,7 +240,7 @@ public class Backend
     static double Number(RequestFields f, string name)
     {
         double d;
-        string v = Required(f, name).Replace(',', '.');
+        string v = Required(f, name);
         if (!double.TryParse(v, NumberStyles.Float, CultureInfo.InvariantCulture, out d) || d < 0 || double.IsInfinity(d))
             throw Fail("bad_" + name, "Request error", "The field '" + name + "' must be a number.");
         return d;
