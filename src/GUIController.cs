@@ -807,8 +807,8 @@ public class GUIController : MonoBehaviour
 	
 	/// <summary>
 	/// Downloads the bundles of a model that is not yet loaded. If a bundle is still missing
-	/// afterwards, the selection is dropped and the icons stay as they are; the loading flag is
-	/// cleared in every case.
+	/// afterwards, the selection is dropped and the bars are rebuilt for the placeholder left
+	/// selected; the icons are refreshed and the loading flag is cleared in every case.
 	/// </summary>
 	public IEnumerator SelectPlaceholderModelAsync(int placeholderIndex, int modelIndex, GameData gameData)
 	{
@@ -829,9 +829,8 @@ public class GUIController : MonoBehaviour
 		if (loaded)
 		{
 			modelEditor.SelectPlaceholderModel(placeholderIndex, modelIndex);
-		
-			UpdateEditorIcons(false);
 		}
+		UpdateEditorIcons(!loaded);
 	
 		_loadingPart = false;
 		
