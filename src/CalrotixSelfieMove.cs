@@ -155,10 +155,10 @@ public class CalrotixSelfieMove : MonoBehaviour {
 				}
 		
 				// These are the finger positions on the previous frame.
-				Vector2 touchFirstFingerDeltaPosition = touchFirstFinger.position - touchFirstFinger.deltaPosition;
-				Vector2 touchSecondFingerDeltaPosition = touchSecondFinger.position - touchSecondFinger.deltaPosition;
+				Vector2 touchFirstFingerPrevPosition = touchFirstFinger.position - touchFirstFinger.deltaPosition;
+				Vector2 touchSecondFingerPrevPosition = touchSecondFinger.position - touchSecondFinger.deltaPosition;
 		
-				float magOld = (touchFirstFingerDeltaPosition - touchSecondFingerDeltaPosition).magnitude;
+				float magOld = (touchFirstFingerPrevPosition - touchSecondFingerPrevPosition).magnitude;
 				float magCurrent = (touchFirstFinger.position - touchSecondFinger.position).magnitude;
 		
 				// The value is positive when the fingers close, which shrinks the model. For

@@ -408,7 +408,7 @@ public class GUIController : MonoBehaviour
 				}
 				
 				ModelEditor.Placeholder placeholder = placeholders[i];
-				bool supported = i == placeholderIndex;
+				bool selected = i == placeholderIndex;
 				
 				int modelCount = 0;
 				int textureCount = 0;
@@ -444,18 +444,18 @@ public class GUIController : MonoBehaviour
 				
 					// The placeholder icon and the plus sign are used when no model is assigned
 					// (index below zero) or the assigned model is an empty model.
-					bool hide = placeholder.index < 0 || gameData.models[placeholder.index].emptyModel;
-					buttonSelectPlaceholder.transform.Find("Plus").gameObject.SetActive(hide);
+					bool empty = placeholder.index < 0 || gameData.models[placeholder.index].emptyModel;
+					buttonSelectPlaceholder.transform.Find("Plus").gameObject.SetActive(empty);
 				
 					ButtonSelectPlaceholder buttonScript = buttonSelectPlaceholder.GetComponent<ButtonSelectPlaceholder>();
 					buttonScript.placeholderIndex = i;
-					Texture2D icon = hide ? gameData.GetPlaceholderIcon(placeholder.placeholderData) : gameData.models[placeholder.index].icon;
+					Texture2D icon = empty ? gameData.GetPlaceholderIcon(placeholder.placeholderData) : gameData.models[placeholder.index].icon;
 					UpdateButton(buttonSelectPlaceholder, i == placeholderIndex, icon, string.Empty);
 				
 					placeholderButtonsInRow.Add(buttonSelectPlaceholder);
 				}
 				
-				if (supported)
+				if (selected)
 				{
 					if (modelPlaceholderChange)
 					{

@@ -99,19 +99,19 @@ public class PhotoController : MonoBehaviour
 		shaderDiffuse = Shader.Find("Diffuse");
 		
 		GameObject sceneGameObject = GameObject.Find("Scene(Clone)");
-		Transform[] renderers = null; 
+		Transform[] transforms = null; 
 		if(sceneGameObject)
 		{
 			// The true argument includes inactive children, so hidden models still have their
 			// materials switched.
-			renderers = sceneGameObject.GetComponentsInChildren<Transform>(true);
+			transforms = sceneGameObject.GetComponentsInChildren<Transform>(true);
 		}
 		
-		if(renderers != null)
+		if(transforms != null)
 		{
-			for(int i = 0; i < renderers.Length; i ++)
+			for(int i = 0; i < transforms.Length; i ++)
 			{
-				Renderer renderer = renderers[i].GetComponent<Renderer>();
+				Renderer renderer = transforms[i].GetComponent<Renderer>();
 
 				if(renderer != null)
 				{

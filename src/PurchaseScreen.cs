@@ -277,12 +277,12 @@ public class PurchaseScreen : BaseScreen
 	{
 		// Clones made by Instantiate get the "(Clone)" suffix. Only those are removed, so the
 		// template itself survives a rebuild.
-		var suffix = template.name + "(Clone)";
-		foreach(Transform object_ in template.transform.parent)
+		var cloneName = template.name + "(Clone)";
+		foreach(Transform child in template.transform.parent)
 		{
-			if( object_.gameObject.name == suffix)
+			if( child.gameObject.name == cloneName)
 			{
-				UnityEngine.Object.Destroy(object_.gameObject);
+				UnityEngine.Object.Destroy(child.gameObject);
 			}
 		}
 		
@@ -337,7 +337,7 @@ public class PurchaseScreen : BaseScreen
 	{
 		// The bounds are seeded from the first visible vertex. Starting from a zero box would
 		// always pull the origin into the size.
-		bool bFirstTime = false;
+		bool boundsSeeded = false;
 		
 		Bounds meshBounds = new Bounds(Vector3.zero, Vector3.zero);
 		
@@ -350,10 +350,10 @@ public class PurchaseScreen : BaseScreen
 			Matrix4x4 localMx = meshFilter.transform.localToWorldMatrix;
 			Vector3 []vertices = meshFilter.sharedMesh.vertices;
 			
-			if(vertices.Length > 0 && !bFirstTime)
+			if(vertices.Length > 0 && !boundsSeeded)
 			{
 				meshBounds = new Bounds(localMx.MultiplyPoint3x4(vertices[0]), Vector3.zero);
-				bFirstTime = true;
+				boundsSeeded = true;
 			}
 			
 			foreach(Vector3 vertex in vertices)
@@ -423,8 +423,8 @@ public class PurchaseScreen : BaseScreen
 
 		// The saved model size is in cm and is turned back into a scale, clamped to the current
 		// range.
-		float targetSizeY = Mathf.Clamp(data.modelSize / defaultSize.y, minScale, maxScale);
-		sliderSize.value = Mathf.InverseLerp(minScale, maxScale, targetSizeY);
+		float targetScale = Mathf.Clamp(data.modelSize / defaultSize.y, minScale, maxScale);
+		sliderSize.value = Mathf.InverseLerp(minScale, maxScale, targetScale);
 		
 		// An empty saved country keeps the "United States" default set in ReadConfigs.
 		if(data.delivery.country != string.Empty)
@@ -685,11 +685,11 @@ public class PurchaseScreen : BaseScreen
 			pages[i].SetActive(i == currentPage);
 		
 		// The Next button shows on pages before index 2 and the Purchase button on page 2.
-		bool lastPage = (currentPage < 2);
+		bool hasNextPage = (currentPage < 2);
 		progress.SetActivePage(currentPage);
 		
-		buttonNext.gameObject.SetActive(lastPage);
-		buttonPurchase.gameObject.SetActive(!lastPage);
+		buttonNext.gameObject.SetActive(hasNextPage);
+		buttonPurchase.gameObject.SetActive(!hasNextPage);
 		
 		buttonBack.SetActive(currentPage > 0);
 	}
@@ -774,9 +774,9 @@ public class PurchaseScreen : BaseScreen
 	public void OpenAgreement(AgreementType type)
 	{
 		agreementTitle.text = type == AgreementType.Terms ? "Terms of Service" : "Privacy Agreement";
-		string quoteLink = type == AgreementType.Terms ? data.agreementTerms : data.agreementPrivacy;
+		string agreementUrl = type == AgreementType.Terms ? data.agreementTerms : data.agreementPrivacy;
 		
-		StartCoroutine(serverController.LoadText(quoteLink, AgreementLoadSuccess));
+		StartCoroutine(serverController.LoadText(agreementUrl, AgreementLoadSuccess));
 	}
 	
 	void AgreementLoadSuccess(string text)
@@ -899,8 +899,8 @@ public class PurchaseScreen : BaseScreen
 		AndroidJavaClass jc = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject activity = jc.GetStatic<AndroidJavaObject>("currentActivity");
 
-		AndroidJavaClass activityClass = new AndroidJavaClass("com.telrodex.Utils");
-		string emailsStr = activityClass.CallStatic<string>("GetEmails", activity);
+		AndroidJavaClass utilsClass = new AndroidJavaClass("com.telrodex.Utils");
+		string emailsStr = utilsClass.CallStatic<string>("GetEmails", activity);
 		
 		Debug.Log("Emails: " + emailsStr);
 		
