@@ -25,7 +25,7 @@ public class BrowseData {
 		/// </summary>
 		public bool IsAddModelSlot() 
 		{
-			return id == "0";
+			return id == NavigationController.kModelIdNewModel;
 		}
 	}
 	

@@ -31,7 +31,7 @@ public class DataParser
         {
             o = SimpleJSON.JSON.Parse(responseText).AsObject;
         }
-        catch (Exception e)
+        catch (Exception)
         {
             UnityEngine.Debug.LogError("Failed parsing responseText: " + responseText);
 	    serverError = "Failed to parse result: '" + responseText + "'";

@@ -342,7 +342,7 @@ public class GUIController : MonoBehaviour
 		}
 		else
 		{
-			navigationController.OpenScreen(ScreenType.Edit, games.games[gameIndex].projectId, "0", false);
+			navigationController.OpenScreen(ScreenType.Edit, games.games[gameIndex].projectId, NavigationController.kModelIdNewModel, false);
 		}
 	}
 	
@@ -678,7 +678,7 @@ public class GUIController : MonoBehaviour
 		button.parent = buttonPrefab.transform.parent;
 		// Texture buttons fill two columns going right; index 3 lands in column 1, row 1, at (90,
 		// -90) before the row offset.
-		button.localPosition = buttonPrefab.transform.localPosition + new Vector3(buttonIndex % 2, (int)-(buttonIndex / 2), 0.0f) * buttonDistance + new Vector3(0.0f, rowOffset, 0.0f);
+		button.localPosition = buttonPrefab.transform.localPosition + new Vector3(buttonIndex % 2, -(buttonIndex / 2), 0.0f) * buttonDistance + new Vector3(0.0f, rowOffset, 0.0f);
 		button.localScale = buttonPrefab.transform.localScale;
 		buttonIndex++;
 	}
@@ -703,7 +703,7 @@ public class GUIController : MonoBehaviour
 		button.parent = buttonTemplate.transform.parent;
 		// Model buttons go from the template to the left, the mirror of the texture grid: index 3
 		// lands at (-90, -90).
-		button.localPosition = buttonTemplate.transform.localPosition + new Vector3(-(buttonIndex % 2), (int)-(buttonIndex / 2), 0.0f) * buttonDistance + new Vector3(0.0f, rowOffset, 0.0f);
+		button.localPosition = buttonTemplate.transform.localPosition + new Vector3(-(buttonIndex % 2), -(buttonIndex / 2), 0.0f) * buttonDistance + new Vector3(0.0f, rowOffset, 0.0f);
 		button.localScale = buttonTemplate.transform.localScale;
 		buttonIndex++;
 	}
@@ -943,7 +943,7 @@ public class GUIController : MonoBehaviour
 
 			float gameModelScroll = 0.0f;
 			Transform bottom = browseGame.transform.Find("Bottom");
-			Vector2 modelSpacing = new Vector3(320.0f, 330.0f);
+			Vector2 modelSpacing = new Vector2(320.0f, 330.0f);
 			if (browseGameOpen[gameIndex])
 			{
 				// Models per row is how many 320-wide slots fit in the screen width; 2048 gives 6.

@@ -12,7 +12,7 @@ public class GameScrollTracker : MonoBehaviour
     public List<UISprite> gameButtons;
     public List<Transform> gameLogos;
 
-    private const float kScreenWidth = 750f;
+    private const float kScreenWidth = GUIController.kGameLogoSpace;
 
     private float lastPos = -1;
     

@@ -287,7 +287,7 @@ public class ModelEditor : MonoBehaviour {
 				    placeholderData.tagData.type == GameData.PlaceholderType.HiddenModel) {
 					model = Instantiate(assignedModelData.asset) as GameObject;
 
-					model.transform.parent = groupGO.gameObject.transform;
+					model.transform.parent = groupGO.transform;
 					model.transform.localPosition = Vector3.zero;
 					model.transform.localScale = Vector3.one;
 					model.transform.localRotation = Quaternion.identity;
@@ -797,7 +797,7 @@ public class ModelEditor : MonoBehaviour {
 		rootData.uid = string.Empty;
 		rootData.tag = "postament";
 		rootData.tagData = gameData.tags["postament"];
-		int defaultModelForTag = rootData.FindFirstModel(gameData);
+		rootData.FindFirstModel(gameData);
 
 		root.children.Add(new Placeholder(root, rootData, placeholderPrefab, false));
 
@@ -884,8 +884,6 @@ public class ModelEditor : MonoBehaviour {
 	public void GetFOML(out string projectId_, out string modelId_, out string foml, out byte[] imageBytes) {
 		// The root is put back to scale one before the snapshot and the description are made.
 		modelRoot.localScale = Vector3.one;
-
-		int savedSelectedPlaceholder = selectedPlaceholder;
 
 		projectId_ = projectId;
 		modelId_ = modelId;

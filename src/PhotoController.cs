@@ -64,7 +64,7 @@ public class PhotoController : MonoBehaviour
 		Screen.autorotateToPortraitUpsideDown = false;
 		// Any landscape start is recorded as LandscapeLeft, since only Portrait and LandscapeLeft
 		// are tracked as layouts.
-		if(Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight)
+		if(Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.Landscape || Screen.orientation == ScreenOrientation.LandscapeRight)
 		{
 			screenOrientation = ScreenOrientation.LandscapeLeft;
 		}else{
@@ -195,7 +195,7 @@ public class PhotoController : MonoBehaviour
 					Debug.Log("Switch screen orientation");
 				}
 			}
-			if(Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.LandscapeRight)
+			if(Screen.orientation == ScreenOrientation.LandscapeLeft || Screen.orientation == ScreenOrientation.Landscape || Screen.orientation == ScreenOrientation.LandscapeRight)
 			{
 				if(screenOrientation == ScreenOrientation.Portrait)
 				{

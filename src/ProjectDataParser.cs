@@ -758,7 +758,6 @@ public class ProjectDataParser {
 				string includedProjectDir = node ["project"].Value;
 				var includeObjects = ParseList (node ["objects"]);
 
-				string includedProjectFOMLPath = includedProjectDir + "/" + kProjectFileName;
 				GameData includedData;
 				AssetLoader includedAssetLoader;
 				ParseGameFOML (mainController.projectData.GetProjectByProjectPath(includedProjectDir).dataFileText, includedProjectDir, false, true, tagsSettings, mainController, out includedData, out includedAssetLoader);

@@ -327,7 +327,7 @@ public class ServerController : MonoBehaviour
 
 	IEnumerator DownloadAndSaveData(string fileName, ProjectData.Project project)
 	{
-        WWW dataFile = new WWW(ProjectDataParser.AssetBundlePath(project.pathName + "/", "Project.txt"));
+        WWW dataFile = new WWW(ProjectDataParser.AssetBundlePath(project.pathName + "/", ProjectDataParser.kProjectFileName));
         yield return dataFile;
 
         if (dataFile.error == null)
@@ -356,7 +356,7 @@ public class ServerController : MonoBehaviour
         }
         else
         {
-            Debug.LogError(ProjectDataParser.AssetBundlePath(project.pathName + "/", "Project.txt") + " " + dataFile.error);
+            Debug.LogError(ProjectDataParser.AssetBundlePath(project.pathName + "/", ProjectDataParser.kProjectFileName) + " " + dataFile.error);
         }
 	}
 

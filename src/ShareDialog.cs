@@ -250,7 +250,7 @@ public class ShareDialog : MonoBehaviour {
         // 768x1536 gives 512x1024; landscape uses the fixed 4:3 size.
         if(Screen.orientation == ScreenOrientation.Portrait || Screen.orientation == ScreenOrientation.PortraitUpsideDown){
             int height = Mathf.Min(1024, Screen.height);
-            float scaleFactor = ((float)height) / ((float)Screen.height);
+            float scaleFactor = (float)height / Screen.height;
             tex = new RenderTexture(Mathf.RoundToInt(Screen.width*scaleFactor), height, 16);
         }else{
             int width = Mathf.Min(1024, Screen.width);
