@@ -1,5 +1,5 @@
 // The start (not part of the app): builds the scene, runs the engine's frame loop and carries out
-// the typed commands of DESIGN.md; `show` prints what the screen shows.
+// the typed commands that README.md lists; `show` prints what the screen shows.
 using System;
 using System.Collections.Generic;
 using System.Globalization;

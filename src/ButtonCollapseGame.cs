@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Closes the browse entry for gameIndex when the button is clicked.
+/// Opens or closes the browse entry for gameIndex when the button is clicked.
 /// </summary>
 public class ButtonCollapseGame : MonoBehaviour
 {

@@ -30,8 +30,8 @@ public class NavigationController : MonoBehaviour
 
 
 	/// <summary>
-	/// Forward pushes the target view, Back reuses the entry left after GoBack pops, Redirect
-	/// clears the history and rebuilds it from the welcome screen.
+	/// Forward pushes the target view, Back pops the top entry and reopens the one beneath it,
+	/// Redirect clears the history and rebuilds it from the welcome screen.
 	/// </summary>
 	private enum Navigation
 	{

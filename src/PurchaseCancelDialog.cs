@@ -165,7 +165,7 @@ public class PurchaseCancelDialog : MonoBehaviour
     {
         if (toggles.Count > 0)
         {
-            // Leaves the first toggle selected so the dialog never reopens with nothing chosen.
+            // Leaves the first toggle selected.
             toggles[0].value = true;
         }
         gameObject.SetActive(false);

@@ -543,7 +543,7 @@ public class PurchaseScreen : BaseScreen
 		
 		
 		// The model price is rounded to a whole currency unit. For example, 10 + 0.5 × 33 = 26.5
-		// becomes 27 (Unity rounds .5 to the even number), matching the "0" format in
+		// becomes 26 (Unity rounds .5 to the even number), matching the "0" format in
 		// MakePriceStr.
 		priceModel = Mathf.Round(data.price.fixedPrice + data.price.volumePrice * volumeInterpolated);
 		priceShipping = data.price.deliveryPrice;
