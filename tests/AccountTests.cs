@@ -1,4 +1,4 @@
-// Jobs 17 to 20: Google sign-in and sign-out, push notifications, the launch intent, analytics.
+// Google sign-in and sign-out, push notifications, the launch intent, analytics.
 using System.Linq;
 using Player;
 using UnityEngine;

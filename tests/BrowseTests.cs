@@ -1,4 +1,4 @@
-// Jobs 6, 7 and 8: save on leaving the editor, browse saved models, delete one.
+// Save on leaving the editor, browse saved models, delete one.
 using System.Linq;
 using UnityEngine;
 using Xunit;

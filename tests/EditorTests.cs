@@ -1,4 +1,4 @@
-// Jobs 4 and 5: open a new model in the editor, build the toy, rotate, scale, reset, move the
+// Open a new model in the editor, build the toy, rotate, scale, reset, move the
 // camera.
 using System.Collections.Generic;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 14 to 16: the first-run tutorial, the sidebar with the menu key, and the back key.
+// The first-run tutorial, the sidebar with the menu key, and the back key.
 using System.Linq;
 using UnityEngine;
 using Xunit;

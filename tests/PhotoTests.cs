@@ -1,4 +1,4 @@
-// Jobs 13 and 23: the AR photo and selfie mode, and the AR image target's tracking.
+// The AR photo and selfie mode, and the AR image target's tracking.
 using System.Globalization;
 using System.Linq;
 using UnityEngine;

@@ -1,4 +1,4 @@
-// Jobs 9 and 10: order a 3D print of a model, and cancel an order.
+// Order a 3D print of a model, and cancel an order.
 using System.Globalization;
 using System.Linq;
 using UnityEngine;

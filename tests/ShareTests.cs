@@ -1,4 +1,4 @@
-// Jobs 11 and 12: share the toy by e-mail, on Facebook and on Instagram from the editor.
+// Share the toy by e-mail, on Facebook and on Instagram from the editor.
 using System.IO;
 using System.Linq;
 using Xunit;

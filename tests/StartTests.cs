@@ -1,4 +1,4 @@
-// Job 1: the app starts, logs in to the backend and shows the welcome screen.
+// The app starts, logs in to the backend and shows the welcome screen.
 using System.Linq;
 using UnityEngine;
 using Xunit;

@@ -1,4 +1,4 @@
-// Jobs 21, 22 and 24: the editor-side tools (DeletePlayerPrefs from the inspector's menu,
+// The editor-side tools (DeletePlayerPrefs from the inspector's menu,
 // ProjectDataParser's project file edits), the card number check and the PayPal sample.
 using System.IO;
 using System.Linq;

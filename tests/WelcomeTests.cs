@@ -1,4 +1,4 @@
-// Jobs 2 and 3: the welcome screen's game strip, game buttons, logos, recent models and the
+// The welcome screen's game strip, game buttons, logos, recent models and the
 // more-games request.
 using System;
 using System.Collections.Generic;
