@@ -7,7 +7,7 @@ using System.Collections.Generic;
 public class FacebookPost
 {
 	public string Id, Message;
-	public int ImageLength, Width, Height;
+	public int Width, Height;
 	public override string ToString() { return "Facebook post " + Id + " (" + Width + "x" + Height + "): " + Message; }
 }
 
@@ -15,9 +15,8 @@ public class FacebookUniShare
 {
 	public static FacebookUniShare instance = new FacebookUniShare();
 
-	// Host side: the posts made, oldest first; Reset clears them.
+	// Host side: the posts made, oldest first.
 	public static readonly List<FacebookPost> Posts = new List<FacebookPost>();
-	public static void Reset() { Posts.Clear(); }
 
 	// cb(null, granted permissions) with an open session, else cb(error, null).
 	public void getSessionPermissionsOnServer(Action<string, List<string>> completionHandler)
@@ -41,7 +40,7 @@ public class FacebookUniShare
 		}
 		FacebookPost post = new FacebookPost
 		{
-			Id = "post-" + (Posts.Count + 1), Message = message, ImageLength = image.Length,
+			Id = "post-" + (Posts.Count + 1), Message = message,
 			Width = BigEndian(image, 16), Height = BigEndian(image, 20)
 		};
 		Posts.Add(post);

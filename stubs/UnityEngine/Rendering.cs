@@ -320,7 +320,6 @@ namespace UnityEngine
 		public int cullingMask = -1;
 		public float depth;
 		public RenderTexture targetTexture;
-		public int renderCount;
 
 		// The first enabled camera tagged MainCamera.
 		public static Camera main
@@ -339,7 +338,7 @@ namespace UnityEngine
 		public float aspect { get { return (float)pixelWidth / pixelHeight; } }
 
 		// Draws nothing; a render target keeps its size.
-		public void Render() { renderCount++; }
+		public void Render() { }
 		public void ResetAspect() { }
 
 		float TanHalf { get { return (float)Math.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad); } }

@@ -158,7 +158,6 @@ namespace UnityEngine
 	{
 		static readonly System.Random rnd = new System.Random();
 		public static int Range(int min, int max) { return max > min ? rnd.Next(min, max) : min; }
-		public static float Range(float min, float max) { return min + (float)rnd.NextDouble() * (max - min); }
 	}
 
 	// Settings saved as JSON in a file under Application.persistentDataPath.
@@ -189,7 +188,6 @@ namespace UnityEngine
 			JsonElement e;
 			return Values.TryGetValue(key, out e) && e.ValueKind == JsonValueKind.String ? e.GetString() : d;
 		}
-		public static int GetInt(string key) { return GetInt(key, 0); }
 		public static int GetInt(string key, int d)
 		{
 			JsonElement e;
@@ -203,7 +201,6 @@ namespace UnityEngine
 	public class TextAsset : Object
 	{
 		public string text;
-		public byte[] bytes { get { return System.Text.Encoding.UTF8.GetBytes(text); } }
 	}
 
 	public class AudioClip : Object { }
